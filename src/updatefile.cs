@@ -26,7 +26,7 @@ public class updatefile : MonoBehaviour
     private WWW UpdateFile; //更新文件
     public Text uptext;
     public Slider slider;
-    string UpdateUrl = "http://download.updates.example/classpcupdate/update.txt";//这个txt里面是网络上的版本配置
+    public string UpdateUrl = "http://download.updates.example/classpcupdate/update.txt";//这个txt里面是网络上的版本配置
     string Rar = "update.rar";
     string RunExe = "classweiqi.exe";
 
