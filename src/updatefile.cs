@@ -2,6 +2,7 @@ using System;
 using System.IO;//文件命名空间
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
@@ -85,7 +86,7 @@ public class updatefile : MonoBehaviour
         }
         else
         {
-			if (float.Parse(gs.version) < float.Parse( HttpGs.version))
+			if (float.Parse(gs.version, CultureInfo.InvariantCulture) < float.Parse( HttpGs.version, CultureInfo.InvariantCulture))
             {
                 isUpdate = true;
             }
@@ -106,7 +107,10 @@ public class updatefile : MonoBehaviour
     {
         UpdateFile = new WWW(url);
         yield return UpdateFile;
-        
+        if (UpdateFile.error != null)
+        {
+            yield break;//失败由Load()提示
+        }
         byte[] b = UpdateFile.bytes;
         File.WriteAllBytes(localPath, b);
         StartCoroutine(UnzipWithPath(localPath));
@@ -191,6 +195,7 @@ public class updatefile : MonoBehaviour
                         File.Delete(path);
                     }
 
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                     fileStream = File.Create(path);//创建新文件
                     int size = 2048;
                     byte[] data = new byte[2048];
@@ -212,7 +217,8 @@ public class updatefile : MonoBehaviour
         }
         catch (Exception)
         {
-            throw (new Exception());//不能继续跑，抛出异常结束当前线程
+            zipInStream.Close();
+            throw;//不能继续跑，抛出异常结束当前线程
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -36,8 +37,8 @@ public class LauncherTests : IDisposable
         {
             HttpListenerContext context = server.GetContext();
             string path = context.Request.Url.AbsolutePath;
-            byte[] body = path == "/update.zip" ? zip : Encoding.UTF8.GetBytes("{\"version\":\"2.0\",\"url\":\"" + url + "update.zip\"}");
-            if (path == "/missing.txt")
+            byte[] body = path == "/update.zip" ? zip : Encoding.UTF8.GetBytes("{\"version\":\"2.0\",\"url\":\"" + url + (path == "/update.txt" ? "update" : "missing") + ".zip\"}");
+            if (path.StartsWith("/missing"))
                 context.Response.StatusCode = 404;
             context.Response.Close(body, false);
         }
@@ -70,7 +71,7 @@ public class LauncherTests : IDisposable
     {
         if (local != null)
             File.WriteAllText("version.txt", local);
-        string output = Play("update.txt", "classweiqi.exe", "sub/", "sub/a.txt");
+        string output = Play("update.txt", "classweiqi.exe", "sub/", "sub/a.txt", "new/b.txt");
         Assert.Equal("2.0", Version);
         Assert.Equal("sub/a.txt", File.ReadAllText("sub/a.txt"));
         Assert.False(File.Exists("update.rar"));
@@ -82,6 +83,7 @@ public class LauncherTests : IDisposable
     public void OpensTheGameWhenUpToDate()
     {
         File.WriteAllText("version.txt", "2.0");
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         string output = Play("update.txt", "classweiqi.exe");
         Assert.Equal("版本已经是最新！", launcher.uptext.text);
         Assert.Equal(1, launcher.slider.value);
@@ -89,10 +91,13 @@ public class LauncherTests : IDisposable
         Assert.Contains("classweiqi.exe", output);
     }
 
-    [Fact]
-    public void ReportsAFailedRequest()
+    [Theory]
+    [InlineData("missing.txt")]
+    [InlineData("lost.txt")]
+    public void ReportsAFailedRequest(string file)
     {
-        string output = Play("missing.txt");
+        string output = Play(file);
+        Assert.False(File.Exists("update.rar"));
         Assert.Equal("更新失败，请检查网络！", launcher.uptext.text);
         Assert.DoesNotContain("OpenURL", output);
     }
