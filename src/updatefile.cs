@@ -58,7 +58,7 @@ public class updatefile : MonoBehaviour
     }
 
     // 读取本地版本文件
-	public GameStatus LoadJsonFromFile(){
+	public GameStatus LoadVersionFile(){
 		if (File.Exists (Application.dataPath+"/../version.txt")) {
 
 			using (StreamReader fs = new StreamReader (Application.dataPath + "/../version.txt")) {
@@ -78,7 +78,7 @@ public class updatefile : MonoBehaviour
     {
         //比较逻辑是:HttpGs是网络上的版本配置文件，gs是本地的版本文件，如果gs不存在或gs中的"version"属性小于HttpGs的"version"属性，就进行热更新
         bool isUpdate = false;
-		GameStatus gs = LoadJsonFromFile();
+		GameStatus gs = LoadVersionFile();
 
         if (gs == null)
         {
@@ -98,12 +98,12 @@ public class updatefile : MonoBehaviour
             OpenExe();
             return;
         }
-        StartCoroutine(DownloadVideo(HttpGs.url, Application.dataPath + "/../" + Rar));
+        StartCoroutine(DownloadUpdate(HttpGs.url, Application.dataPath + "/../" + Rar));
         StartCoroutine(Load());
     }
 
 
-    public IEnumerator DownloadVideo(string url, string localPath)
+    public IEnumerator DownloadUpdate(string url, string localPath)
     {
         UpdateFile = new WWW(url);
         yield return UpdateFile;
