@@ -121,8 +121,7 @@ public class updatefile : MonoBehaviour
 	public IEnumerator UnzipWithPath(string path){
 		string dirPath = path.Substring(0, path.LastIndexOf ('/'));
 		ZipEntry zip = null;
-		ZipInputStream zipInStream = null;
-		zipInStream = new ZipInputStream(File.OpenRead(path));
+		ZipInputStream zipInStream = new ZipInputStream(File.OpenRead(path));
 		while ((zip = zipInStream.GetNextEntry()) != null) {
 			UnzipFile(zip, zipInStream, dirPath);
 			doneCount++;
@@ -138,7 +137,7 @@ public class updatefile : MonoBehaviour
 			throw ex;
 		}
         //更新版本
-        byte[] b = System.Text.Encoding.UTF8.GetBytes(HttpGs.version + string.Empty);
+        byte[] b = System.Text.Encoding.UTF8.GetBytes(HttpGs.version);
         File.WriteAllBytes(Application.dataPath+"/../version.txt", b);
         OpenExe();
     }
@@ -172,8 +171,7 @@ public class updatefile : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(zip.Name))
             {
-                string path = dirPath;
-                path = path + "/" + zip.Name;
+                string path = dirPath + "/" + zip.Name;
                 string root = Path.GetFullPath(dirPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string fullPath = Path.GetFullPath(path);
                 if (!fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase))
@@ -189,16 +187,15 @@ public class updatefile : MonoBehaviour
                 }
                 else
                 {
-                    FileStream fileStream = null;
                     if (File.Exists(path))
                     {//强制删除
                         File.Delete(path);
                     }
 
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    fileStream = File.Create(path);//创建新文件
+                    FileStream fileStream = File.Create(path);//创建新文件
                     int size = 2048;
-                    byte[] data = new byte[2048];
+                    byte[] data = new byte[size];
                     while (true)
                     {
                         size = zipInStream.Read(data, 0, data.Length);
