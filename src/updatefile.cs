@@ -131,11 +131,7 @@ public class updatefile : MonoBehaviour
 			}
 		
 		}
-		try{     //先关闭输入流，确保资源能够成功被释放，不然会出现资源占用现象
-			zipInStream.Close();
-		}catch(Exception ex){
-			throw ex;
-		}
+		zipInStream.Close();//先关闭输入流，确保资源能够成功被释放，不然会出现资源占用现象
         //更新版本
         byte[] b = System.Text.Encoding.UTF8.GetBytes(HttpGs.version);
         File.WriteAllBytes(Application.dataPath+"/../version.txt", b);
