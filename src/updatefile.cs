@@ -122,16 +122,19 @@ public class updatefile : MonoBehaviour
 		string dirPath = path.Substring(0, path.LastIndexOf ('/'));
 		ZipEntry zip = null;
 		ZipInputStream zipInStream = new ZipInputStream(File.OpenRead(path));
-		while ((zip = zipInStream.GetNextEntry()) != null) {
-			UnzipFile(zip, zipInStream, dirPath);
-			doneCount++;
-			if (doneCount%indicatorStep == 0)
-			{
-				yield return new WaitForEndOfFrame();
-			}
+		try{
+			while ((zip = zipInStream.GetNextEntry()) != null) {
+				UnzipFile(zip, zipInStream, dirPath);
+				doneCount++;
+				if (doneCount%indicatorStep == 0)
+				{
+					yield return new WaitForEndOfFrame();
+				}
 		
+			}
+		}finally{
+			zipInStream.Close();//先关闭输入流，确保资源能够成功被释放，不然会出现资源占用现象
 		}
-		zipInStream.Close();//先关闭输入流，确保资源能够成功被释放，不然会出现资源占用现象
         //更新版本
         byte[] b = System.Text.Encoding.UTF8.GetBytes(HttpGs.version);
         File.WriteAllBytes(Application.dataPath+"/../version.txt", b);
@@ -210,7 +213,6 @@ public class updatefile : MonoBehaviour
         }
         catch (Exception)
         {
-            zipInStream.Close();
             throw;//不能继续跑，抛出异常结束当前线程
         }
     }
